@@ -7,13 +7,11 @@ using ESRI.ArcGIS.Analyst3D;
 using ESRI.ArcGIS.Carto;
 using ESRI.ArcGIS.Controls;
 using ESRI.ArcGIS.GlobeCore;
-using ESRI.ArcGIS.EngineCore;
 
 
 using BackgroundControl.TimeManagement;
 using BackgroundControl.DataBase;
 using BackgroundControl.SatTrack.Entities;
-using BackgroundControl.Algorithm.DataAnalysis;
 using BackgroundControl.DataCache;
 using System.Net;
 using System.IO;
@@ -510,16 +508,16 @@ namespace BackgroundControl.SatTrack
                     id = satModel.Info.SatID;
                     if (satModel.InfluencedByTime)
                     {
-                        updateInterval[id] -= timerInterval;
+                        updateInterval[id] -= Math.Abs(timerInterval);
 
                         if (updateInterval[id] <= 0)
                         {                          
                             #region 对于globe
                             satModel.CurTime = time;
                             IPoint point = satModel.GlobeSatPoint;
-                            globeSatTracker.MoveTo(satModel.globePointId, point.X, point.Y, point.Z);
+                            globeSatTracker.MoveTo(globeSatPointList[id], point.X, point.Y, point.Z);
                             point = satModel.MapSatPoint;
-                            mapSatTracker.MoveTo(satModel.mapPointId, point.X, point.Y, point.Z);
+                            mapSatTracker.MoveTo(mapSatPointList[id], point.X, point.Y, point.Z);
                             #endregion
                             updateInterval[id] += satModel.UpdateInterval;
                         }

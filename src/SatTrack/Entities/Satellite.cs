@@ -8,11 +8,9 @@ using ESRI.ArcGIS.Geometry;
 using ESRI.ArcGIS.Analyst3D;
 using System.Data;
 
-using BackgroundControl.Algorithm.DataAnalysis;
 using BackgroundControl.SatTrack.Algorithm.OrbitModel.Core;
 using BackgroundControl.Algorithm.OrbitModel.Orbit;
 using BackgroundControl.TimeManagement;
-using BackgroundControl.TimeManagement.ElementManagement;
 namespace BackgroundControl.SatTrack.Entities
 {
     #region 数据类
@@ -90,6 +88,42 @@ namespace BackgroundControl.SatTrack.Entities
             type = satType;
         }
     }
+    /// <summary>
+    /// 卫星类，由基本信息、轨迹与轨道组成
+    /// </summary>
+    public class satellite
+    {
+        private satInfo info;
+        private satTrack track;
+        private satOrbit orbit;
+
+        public satInfo Info
+        {
+            get { return info; }
+        }
+        public satTrack Track
+        {
+            get { return track; }
+        }
+        public satOrbit Orbit
+        {
+            get { return orbit; }
+        }
+
+        public satellite(satInfo info, satTrack track, satOrbit orbit)
+        {
+            this.info = info;
+            this.track = track;
+            this.orbit = orbit;
+        }
+        /// <summary>
+        /// 复制构造，与原卫星共用信息、轨迹与轨道
+        /// </summary>
+        public satellite(satellite sat)
+            : this(sat.Info, sat.Track, sat.Orbit)
+        {
+        }
+    }
     public class satOrbit
     {
         public Tle tle;
@@ -144,7 +178,7 @@ namespace BackgroundControl.SatTrack.Entities
                 for(int i = 0; i<trackLong; i++)
                 {//不同的轨迹点
 
-                    Eci point = orbit.GetPosition((double)(i + l_s));
+                    Eci point = orbit.GetPosition((double)(i + l_s) * (int)scaleList.GetValue(itor));
                     CoordGeo geoPoint = point.ToGeo();
                     track[i, 0] = geoPoint.Longitude;
                     track[i, 1] = geoPoint.Latitude;
@@ -235,7 +269,7 @@ namespace BackgroundControl.SatTrack.Entities
                 curScale = value;
                 if (readFromDB)
                 {
-                    curTrack = (double[,])trackCollection[CurScale];
+                    curTrack = (double[,])trackCollection[CurScale.ToString()];
                     numCurTrackPoint = curTrack.GetLength(0);
                 }
             }
@@ -353,8 +387,16 @@ namespace BackgroundControl.SatTrack.Entities
             return curPosition;
         }
 
+        /// <summary>
+        /// 缓存的轨迹向后移动一个时间段：由轨道重算各细分度的轨迹
+        /// </summary>
         private void UpdateSatTrack()
         {
+            startTime = endTime;
+            endTime = startTime + trackSpan;
+            trackCollection = orbit.GetTrackCollection(startTime, endTime);
+            curTrack = (double[,])trackCollection[curScale.ToString()];
+            numCurTrackPoint = curTrack.GetLength(0);
         }
     }
 	#endregion 
