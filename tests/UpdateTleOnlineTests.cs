@@ -1,0 +1,47 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using BackgroundControl.SatTrack;
+using Xunit;
+using static BackgroundControl.Tests.TestSupport;
+
+namespace BackgroundControl.Tests
+{
+    public class UpdateTleOnlineTests
+    {
+        private const string Blocks = "SAT A\nA1\nA2\n\nX1\nX2\nSAT B\nB1\nB2\n";
+
+        private static string[] TleFiles(string root)
+        {
+            return Directory.GetFiles(Path.Combine(root, "Tle")).Select(Path.GetFileName).OrderBy(n => n).ToArray();
+        }
+
+        [Fact]
+        public void SatelliteManagerVersionWritesEachNamedBlockInsideTle()
+        {
+            string root = NewUpdateRoot(Blocks + "..\\OUTSIDE\nO1\nO2\n");
+            Assert.True(SatelliteManager.UpdateTleOnline());
+
+            Assert.Equal(new[] { "SAT A.tle", "SAT B.tle" }, TleFiles(root));
+            Assert.Equal(new[] { "SAT B", "B1", "B2" }, File.ReadAllLines(Path.Combine(root, "Tle", "SAT B.tle")));
+            Assert.False(File.Exists(Path.Combine(root, "OUTSIDE.tle")));
+
+            NewUpdateRoot(null);
+            Assert.ThrowsAny<WebException>(() => SatelliteManager.UpdateTleOnline());
+        }
+
+        [Fact]
+        public void WorkflowVersionWritesEachNamedBlockWithASafeFileName()
+        {
+            string root = NewUpdateRoot(Blocks + "SAT/C\nC1\nC2\nPART\nP1\n");
+            Assert.True(new Workflow.UpdateTleOnline().UpdateTle());
+
+            Assert.Equal(new[] { "SAT A.tle", "SAT B.tle", "SAT_C.tle" }, TleFiles(root));
+            Assert.Equal(new[] { "SAT A", "A1", "A2" }, File.ReadAllLines(Path.Combine(root, "Tle", "SAT A.tle")));
+
+            NewUpdateRoot(null);
+            Assert.ThrowsAny<WebException>(() => new Workflow.UpdateTleOnline().UpdateTle());
+        }
+    }
+}
