@@ -30,13 +30,7 @@ namespace ESRI.ArcGIS.Analyst3D
 {
     public interface ICharacterMarker3DSymbol : ISymbol { }
 
-    public class CharacterMarker3DSymbolClass : ICharacterMarker3DSymbol
-    {
-        public stdole.IFontDisp Font { get; set; }
-        public IColor Color { get; set; }
-        public double Size { get; set; }
-        public int CharacterIndex { get; set; }
-    }
+    public class CharacterMarker3DSymbolClass : CharacterMarkerSymbolClass, ICharacterMarker3DSymbol { }
 
     public interface IScene
     {

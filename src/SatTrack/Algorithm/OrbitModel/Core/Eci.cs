@@ -72,14 +72,12 @@ namespace BackgroundControl.SatTrack.Algorithm.OrbitModel.Core
             double e2 = Flattening * (2 - Flattening);
             double rho = Math.Sqrt(position.X * position.X + position.Y * position.Y);
             double latitude = Math.Atan2(position.Z, rho);
-            double sinLat = 0;
             for (int i = 0; i < 10; i++)
             {
-                sinLat = Math.Sin(latitude);
-                double c = 1 / Math.Sqrt(1 - e2 * sinLat * sinLat);
-                latitude = Math.Atan2(position.Z + EarthRadiusKm * c * e2 * sinLat, rho);
+                double sin = Math.Sin(latitude);
+                latitude = Math.Atan2(position.Z + EarthRadiusKm * e2 * sin / Math.Sqrt(1 - e2 * sin * sin), rho);
             }
-            sinLat = Math.Sin(latitude);
+            double sinLat = Math.Sin(latitude);
             double altitude = rho * Math.Cos(latitude) + position.Z * sinLat
                 - EarthRadiusKm * Math.Sqrt(1 - e2 * sinLat * sinLat);
 
