@@ -33,8 +33,7 @@ namespace ESRI.ArcGIS.Carto
 
     public enum esriGTElevation
     {
-        esriGTElevationClampToGround,
-        esriGTElevationUseZ
+        esriGTElevationClampToGround
     }
 
     public interface IGraphicTrackerSymbol { }

@@ -8,8 +8,6 @@ namespace ESRI.ArcGIS.GlobeCore
 {
     public enum esriGlobeLayerType
     {
-        esriGlobeLayerTypeDraped,
-        esriGlobeLayerTypeElevation,
         esriGlobeLayerTypeFloating
     }
 
