@@ -49,7 +49,7 @@ namespace SatTrackExample
                     continue;
                 }
                 cache.SatelliteCollection.Add(id, sat);
-                if (!stored.ContainsValue(id))
+                if (!stored.ContainsKey(id))
                     manager.AddSatIntoDB(sat);
             }
 

@@ -29,13 +29,14 @@ namespace BackgroundControl.Tests
             manager.AddSatIntoDB(Info("90001", "SAT A"), Orbit(SatA));
             satellite shown = manager.AddSatFromUI(Info("90002", "SAT B"), Orbit(SatB));
             manager.AddSatIntoDB(shown);
-            manager.AddSatIntoDB(Info("90003", "SAT C"), Orbit(SatA), shown.Track);
+            manager.AddSatIntoDB(Info("90003", "SAT B"), Orbit(SatA), shown.Track);
 
+            // Two satellites may share a name; the list is keyed by ID.
             var list = database.GetSatelliteList();
             Assert.Equal(3, list.Count);
-            Assert.Equal("90002", list["SAT B"]);
+            Assert.Equal(new[] { "SAT B", "SAT B" }, new[] { list["90002"], list["90003"] });
             satInfo info = database.GetInfo("90003");
-            Assert.Equal(new object[] { "SAT C", "CN", new DateTime(2020, 5, 6, 7, 8, 9), satEnum.Weather },
+            Assert.Equal(new object[] { "SAT B", "CN", new DateTime(2020, 5, 6, 7, 8, 9), satEnum.Weather },
                 new object[] { info.Name, info.Nation, info.LanuchTime, info.Type });
             Assert.Equal(SatB[2], database.GetOrbit("90002").tle.Line2);
             satellite stored = database.GetSatellite("90001");

@@ -17,20 +17,25 @@ namespace BackgroundControl.Tests
             IGlobeDisplayRendering rendering = (IGlobeDisplayRendering)globe.GlobeDisplay;
             double latitude, longitude;
 
-            // 2026-03-22 15:40 UTC: day number 2461122, d = (2461122 + 15/24 - 1) mod 365.25 - 1 = 66.125,
-            // between the table days 66 and 71: declination -5.54 + 1.95 × 0.025 = -5.49125°,
-            // equation of time -11.26 + 1.25 × 0.025 = -11.22875 min, longitude -15 × (3 - 0.18714583).
+            // 2026-03-22 15:40 UTC: day of the year 81, d = 81 + 15.6667/24 = 81.65278, between the
+            // table days 81 and 86 (t = 0.130556): declination 0.36 + 1.97t = 0.6171944°, equation of
+            // time -7.18 + 1.51t = -6.982861 min, longitude -15 × (3.6666667 - 0.1163810).
             effect.EnableSun(new DateTime(2026, 3, 22, 15, 40, 0, DateTimeKind.Utc));
             rendering.GetSunPosition(out latitude, out longitude);
             Assert.True(effect.IsSunEnable);
-            Assert.Equal(-5.49125, latitude, 9);
-            Assert.Equal(-42.1928125, longitude, 9);
+            Assert.Equal(0.6171944, latitude, 7);
+            Assert.Equal(-53.2542847, longitude, 7);
+
+            // January 1, 12:00 lies in the first table segment (days 1 to 6); X is the longitude.
+            effect.EnableSun(new DateTime(2027, 1, 1, 12, 0, 0, DateTimeKind.Utc));
+            Assert.Equal(0.864, effect.GetSunPosition().X, 9);
+            Assert.Equal(-23.011, effect.GetSunPosition().Y, 9);
 
             // With the sun off, a new position is ignored.
             effect.DisableSun();
             effect.SetSunPosition(10, 20);
             rendering.GetSunPosition(out latitude, out longitude);
-            Assert.Equal(-5.49125, latitude, 9);
+            Assert.Equal(-23.011, latitude, 9);
 
             effect.SunColor = Color.FromArgb(51, 102, 153);
             effect.LowBackgroundColor = Color.FromArgb(1, 2, 3);

@@ -84,15 +84,20 @@ namespace BackgroundControl.Tests
             return path;
         }
 
-        /// <summary>
-        /// A folder with Config\ and Tle\, made the system root, whose .upd file names one URL:
-        /// a server on 127.0.0.1 that answers every request with the body, or a closed port.
-        /// </summary>
-        public static string NewUpdateRoot(string body)
+        /// <summary>A folder with Config\ and Tle\, made the system root, whose .upd file holds the lines.</summary>
+        public static string NewUpdateRoot(params string[] updLines)
         {
             string root = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
             Directory.CreateDirectory(Path.Combine(root, "Config"));
             Directory.CreateDirectory(Path.Combine(root, "Tle"));
+            File.WriteAllLines(Path.Combine(root, "Config", "www.celestrak.com - All.upd"), updLines);
+            constPool.SysytemFileRoot = root;
+            return root;
+        }
+
+        /// <summary>The URL of a server on 127.0.0.1 that answers every request with the body, or of a closed port.</summary>
+        public static string Url(string body)
+        {
             TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
             int port = ((IPEndPoint)listener.LocalEndpoint).Port;
@@ -100,10 +105,7 @@ namespace BackgroundControl.Tests
                 listener.Stop();
             else
                 new Thread(() => Serve(listener, body)) { IsBackground = true }.Start();
-            File.WriteAllText(Path.Combine(root, "Config", "www.celestrak.com - All.upd"),
-                "http://127.0.0.1:" + port + "/stations.txt\n");
-            constPool.SysytemFileRoot = root;
-            return root;
+            return "http://127.0.0.1:" + port + "/stations.txt";
         }
 
         private static void Serve(TcpListener listener, string body)

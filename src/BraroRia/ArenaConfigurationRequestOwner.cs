@@ -357,21 +357,24 @@ namespace BraroRia
                 // All tickets in a flight share one player, so the first ticket's command stands
                 // for the whole flight.
                 var commands = batch.Select(pair => requests[pair.Value.Tickets.First()].Command).ToArray();
-                if (!send(commands)) FailBatch(batch.Select(pair => pair.Key), uncertain: false, now,
+                if (!send(commands)) FailBatch(batch, uncertain: false, now,
                     "native_send_returned_false");
             }
             catch (Exception error)
             {
                 Report(error);
-                FailBatch(batch.Select(pair => pair.Key), uncertain: true, now, "native_send_outcome_unknown");
+                FailBatch(batch, uncertain: true, now, "native_send_outcome_unknown");
             }
         }
 
-        private void FailBatch(IEnumerable<ulong> players, bool uncertain, float now, string detail)
+        private void FailBatch(KeyValuePair<ulong, Flight>[] batch, bool uncertain, float now, string detail)
         {
-            foreach (ulong player in players)
+            foreach (var pair in batch)
             {
-                if (!flights.ContainsKey(player)) continue;
+                ulong player = pair.Key;
+                // A completion may have reset the session and requested this player anew; only the
+                // batch's own flight is failed.
+                if (!flights.TryGetValue(player, out var current) || !ReferenceEquals(current, pair.Value)) continue;
                 if (uncertain) retiredPlayers.Add(player);
                 long owner = generation;
                 var subscribers = TakeFlight(player, now);

@@ -420,9 +420,9 @@ namespace BackgroundControl.DataBase
             Dictionary<string, string> result = new Dictionary<string, string>();
             for (int i = 0; i < table.Rows.Count; ++i)
             {
-                // Keyed by name and mapped to the ID, so two satellites with the same name make
-                // Add throw ArgumentException and the whole list fails.
-                result.Add(table.Rows[i][1].ToString(), table.Rows[i][0].ToString());
+                // Keyed by the ID, the table's primary key, and mapped to the name, so satellites
+                // that share a name are all listed.
+                result.Add(table.Rows[i][0].ToString(), table.Rows[i][1].ToString());
             }
 
             return result;

@@ -305,7 +305,7 @@ namespace BackgroundControl.LayerMangement
             IPoint currentSunPosition = new PointClass();
             double longtiude, latitude;
 
-            pGlobeDisRend.GetSunPosition(out longtiude, out latitude);
+            pGlobeDisRend.GetSunPosition(out latitude, out longtiude);
 
             try
             {
@@ -345,17 +345,16 @@ namespace BackgroundControl.LayerMangement
                    - Math.Floor(y/100.0)
                    + Math.Floor(y/400.0) - 32045;
 
-            // Only the hour of the time is used; minutes and seconds are dropped. The dividend is
-            // positive, so the remainder lies in [0, 365.25) and d lies in [-1, 364.25).
-            var d = ((delt + time.Hour/24.0 - 1)%365.25) - 1;
+            // Day of the year as nday counts it (1 at January 1, 00:00) with the time of day as a
+            // fraction. Day 366 of a leap year joins day 1, so d lies in [1, 366).
+            var d = ((time.DayOfYear - 1 + time.TimeOfDay.TotalDays)%365) + 1;
 
             var eqtchod12 = 0.0;
             var decd12 = 0.0;
 
-            // j starts at 1, so any d below 6, including negative d, is extrapolated from the 6-11
-            // segment. d is always below nday[73] = 366, so the loop always breaks and the zero
-            // defaults are never returned.
-            for (var i = 2; i < 74; i++)
+            // j starts at 0, so d between 1 and 6 lies in the 1-6 segment. d is always below
+            // nday[73] = 366, so the loop always breaks and the zero defaults are never returned.
+            for (var i = 1; i < 74; i++)
             {
                 if (d < nday[i])
                 {
@@ -375,12 +374,11 @@ namespace BackgroundControl.LayerMangement
                 }
             }
 
-            N = time.Hour;
+            N = time.TimeOfDay.TotalHours;
 
             sunPos.X = decd12;
             // The sun moves 15 degrees of longitude per hour and is over longitude 0 at 12:00,
             // shifted by the equation of time. Example: N = 15 and eqtchod12 = 0.1 give -46.5.
-            // Only whole hours are used, so the result moves in steps of about 15 degrees.
             sunPos.Y = -15.0*((N - 12) + eqtchod12);
 
             return sunPos;

@@ -165,12 +165,13 @@ namespace BackgroundControl.SatTrack
         /// <summary>
         /// Treats each line of the "All" .upd file as a download URL. The downloaded text is split
         /// into three-line blocks (name, line 1, line 2), and each block is written to
-        /// Tle\&lt;name&gt;.tle, overwriting any file of that name. A failed download or file error
-        /// throws out of the method. A trailing block of fewer than three lines throws
-        /// IndexOutOfRangeException.
+        /// Tle\&lt;name&gt;.tle, overwriting any file of that name. Blank lines are skipped; a failed
+        /// download is skipped too, the later URLs are still read, and the method returns false. A
+        /// trailing block of fewer than three lines is skipped. A file error throws out of the method.
         /// </summary>
         public static bool UpdateTleOnline()
         {
+            bool result = true;
             string updateFileRoot_All = constPool.SysytemFileRoot + "\\Config\\www.celestrak.com - All.upd";
             string updateFileRoot_Other= constPool.SysytemFileRoot + "\\Config\\www.celestrak.com - Common.upd";
             string updateFileRoot_science = constPool.SysytemFileRoot + "\\Config\\www.celestrak.com - Common.upd";
@@ -190,20 +191,33 @@ namespace BackgroundControl.SatTrack
                 for (int i = 0, len_i = sr_all.Length; i < len_i; i++)
                 {
                     string tleUrl = sr_all[i];
+                    if (tleUrl.Trim() == "")
+                        continue;
                     string tempRoot = constPool.SysytemFileRoot + "\\Tle\\" + Path.GetFileNameWithoutExtension(tleUrl) + "Temp.tle";
-                    MyWebClient.DownloadFile(tleUrl, tempRoot);
+                    try
+                    {
+                        MyWebClient.DownloadFile(tleUrl, tempRoot);
+                    }
+                    catch (WebException)
+                    {
+                        result = false;
+                        continue;
+                    }
                     string[] sr_temp = File.ReadAllLines(tempRoot);
-                    for (int j = 0, len_j = sr_temp.Length; j < len_j; j = j + 3)
+                    for (int j = 0, len_j = sr_temp.Length; j + 2 < len_j; j = j + 3)
                     {
                         string name = sr_temp[j];
                         // An empty line in a name position drops the whole three-line block,
                         // because j still advances by 3.
                         if (name != "")
                         {
+                            // A name such as "SL-16 R/B" holds a separator; it becomes '_' in the
+                            // file name, as in Workflow.UpdateTleOnline.
+                            foreach (char invalid in Path.GetInvalidFileNameChars())
+                                name = name.Replace(invalid, '_');
                             string writeRot = constPool.SysytemFileRoot + "\\Tle\\" + name + ".tle";
-                            // Names come from downloaded text, so a name with separators or ".."
-                            // could resolve outside the Tle folder. Such blocks are skipped rather
-                            // than written.
+                            // Names come from downloaded text; a block whose file would lie outside
+                            // the Tle folder is skipped rather than written.
                             if (!IsInsideFolder(tleFolder, writeRot))
                                 continue;
                             string[] tleStr = { sr_temp[j], sr_temp[j + 1], sr_temp[j + 2] };
@@ -213,7 +227,8 @@ namespace BackgroundControl.SatTrack
                     File.Delete(tempRoot);
                 }
             }
-            return true;
+            MyWebClient.Dispose();
+            return result;
         }
         /// <summary>
         /// A trailing separator is appended to the folder before comparing, so "...\Tle\" does not
@@ -406,6 +421,9 @@ namespace BackgroundControl.SatTrack
         /// <param name="sat"></param>
         private void InitilizeSatOnMapGlobe(satellite sat)
         {
+            // 已显示的卫星在添加任何图元之前即被拒绝，不留下无主的图元
+            if (mapSatPointList.ContainsKey(sat.Info.SatID))
+                throw new ArgumentException("ID为" + sat.Info.SatID + "的卫星已经显示");
             #region 声明
             ICharacterMarkerSymbol mapCharMarSymbol = null;
             //带水平线的图标，用于mapcontrol中显示

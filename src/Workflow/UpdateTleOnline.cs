@@ -26,9 +26,10 @@ namespace BackgroundControl.Workflow
         /// <summary>
         /// 更新Tle
         /// </summary>
-        /// <returns>bool</returns>
+        /// <returns>bool，有网址下载失败时为false</returns>
         public bool UpdateTle()
         {
+            bool result = true;
             //读取TLE配置文件
             celeStrakAllTlePath = constPool.SysytemFileRoot + "\\Config\\" + "www.celestrak.com - All.upd";
             celeStrakCommonTlePath = constPool.SysytemFileRoot + "\\Config\\" + "www.celestrak.com - Common.upd";
@@ -60,18 +61,29 @@ namespace BackgroundControl.Workflow
                 for (int i = 0; i < upLength; i++)
                 {
                     string UpdateWeb = cellStrakAllTleURL[i];
+                    if (UpdateWeb.Trim() == "")
+                        continue;
                     // The temporary file is named from the URL's last segment, so two URLs ending
                     // in the same name overwrite each other within one run.
                     string TempSavePath = constPool.SysytemFileRoot + "\\Tle\\" + Path.GetFileNameWithoutExtension(UpdateWeb) + "Temp.tle";
-                    // Downloads are synchronous and not caught, so one failed URL aborts the loop
-                    // and the method throws instead of returning false.
-                    webClient.DownloadFile(UpdateWeb, TempSavePath);
+                    // A failed URL is skipped and the later ones are still downloaded; the
+                    // method then returns false.
+                    try
+                    {
+                        webClient.DownloadFile(UpdateWeb, TempSavePath);
+                    }
+                    catch (WebException)
+                    {
+                        result = false;
+                        continue;
+                    }
                     string[] allRecord = File.ReadAllLines(TempSavePath);
                     if (WriteTle(allRecord))
                         File.Delete(TempSavePath);
                 }
             }
-            return true;
+            webClient.Dispose();
+            return result;
         }
 
         /// <summary>

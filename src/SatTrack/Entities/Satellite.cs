@@ -152,7 +152,7 @@ namespace BackgroundControl.SatTrack.Entities
             
             tle = new Tle(null, lineList[0], lineList[1]);
             orbit = new Orbit(tle);
-            this.tlePath = "";
+            this.tlePath = tlePath;
         }
         /// <summary>
         /// 获取某一时间段的轨迹序列
