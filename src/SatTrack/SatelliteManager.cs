@@ -149,8 +149,8 @@ namespace BackgroundControl.SatTrack
             globeSatTracker = new GraphicTrackerClass();
             globeTrackLineLayer = new GlobeGraphicsLayerClass();
 
-            IGlobe globe = this.globeControl.Globe as IGlobe;
-            IScene myScene = globe.GlobeDisplay.Scene as IScene;
+            IGlobe globe = this.globeControl.Globe;
+            IScene myScene = globe.GlobeDisplay.Scene;
             ILayer pNewGlobeLayer = new GlobeGraphicsLayerClass();
             // The layer must be on the globe before it is made active and before elements are
             // added through it.

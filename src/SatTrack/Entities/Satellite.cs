@@ -369,7 +369,7 @@ namespace BackgroundControl.SatTrack.Entities
                 }
                 //读取数据在轨迹点的位置
                 //在加载数据库地址的时候已经调整了相应的细分度
-                int locationInTrack = (int)(curTime - startTime).TotalSeconds / curScale.GetHashCode();
+                int locationInTrack = (int)(curTime - startTime).TotalSeconds / (int)curScale;
 
                 //与初始化的Position一一对应
                 curPosition[0] =  curTrack[locationInTrack, 0];
