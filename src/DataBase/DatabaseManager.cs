@@ -140,8 +140,7 @@ namespace BackgroundControl.DataBase
             {
                 // Rethrowing with "throw e" resets the stack trace; only DataException is caught
                 // here, and OleDbException from a bad query passes through unchanged.
-                DataTable result = GetDataTable(QuaryCommand);
-                return result;
+                return GetDataTable(QuaryCommand);
             }
             catch(DataException e)
             {
@@ -334,18 +333,15 @@ namespace BackgroundControl.DataBase
                                            DateTime.Now,
                                            (satEnum)Convert.ToInt32(RecordTable.Rows[0][1]));
                 satOrbit orbit = new satOrbit(null, RecordTable.Rows[0][5].ToString(),RecordTable.Rows[0][6].ToString());
-                Hashtable track = new Hashtable();
 
                 DateTime now = DateTime.Now;
                 // The track always covers the span from now to now plus TrackSpan, whatever is
                 // stored, so two reads of one satellite give different tracks.
                 DateTime later = now + constPool.TrackSpan;
-                track = orbit.GetTrackCollection(now,later);
+                Hashtable track = orbit.GetTrackCollection(now,later);
                 satTrack st = new satTrack(SatID, track, DateTime.Now, DateTime.Now, DateTime.Now, DateTime.Now, orbit);
 
-                satellite result = new satellite(info, st, orbit);
-
-                return result;
+                return new satellite(info, st, orbit);
             }
             else
                 throw new Exception("数据库中不存在ID编号为" + SatID + "的卫星资料");
@@ -361,14 +357,13 @@ namespace BackgroundControl.DataBase
             DataTable RecordTable = this.GetDataTable("Select * From TB_SatInfo Where TB_SatInfo.SatID=?", SatID);
             if (RecordTable.Rows.Count != 0)
             {
-                satInfo result = new satInfo(RecordTable.Rows[0][0].ToString(),
-                                             RecordTable.Rows[0][2].ToString(),
-                                             0,
-                                             RecordTable.Rows[0][3].ToString(),
-                                             Convert.ToDateTime(RecordTable.Rows[0][4]),
-                                             DateTime.Now,
-                                             (satEnum)Int32.Parse(RecordTable.Rows[0][1].ToString()));
-                return result;
+                return new satInfo(RecordTable.Rows[0][0].ToString(),
+                                   RecordTable.Rows[0][2].ToString(),
+                                   0,
+                                   RecordTable.Rows[0][3].ToString(),
+                                   Convert.ToDateTime(RecordTable.Rows[0][4]),
+                                   DateTime.Now,
+                                   (satEnum)Int32.Parse(RecordTable.Rows[0][1].ToString()));
             }
             else
             {
@@ -387,8 +382,7 @@ namespace BackgroundControl.DataBase
             if (RecordTable.Rows.Count != 0)
             {
                 SatTrack.Algorithm.OrbitModel.Core.Tle TLE = new SatTrack.Algorithm.OrbitModel.Core.Tle(null, RecordTable.Rows[0][5].ToString(), RecordTable.Rows[0][6].ToString());
-                satOrbit result = new satOrbit(TLE);
-                return result;
+                return new satOrbit(TLE);
             }
             else
             {

@@ -314,7 +314,7 @@ namespace BackgroundControl.LayerMangement
 
                 return currentSunPosition;
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 return null;
             }

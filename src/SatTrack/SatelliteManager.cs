@@ -250,15 +250,12 @@ namespace BackgroundControl.SatTrack
         {
             try
             {
-                DateTime curTime = DateTime.Now;
-                DateTime endTime = curTime + constPool.TrackSpan;
-
                 satellite sat = databaseManager.GetSatellite(satID);
                 InitilizeSatOnMapGlobe(sat);
 
                 return (new satDisplayModel(sat, null, null, true));
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 return null;
             }
@@ -289,7 +286,7 @@ namespace BackgroundControl.SatTrack
                 InitilizeSatOnMapGlobe(sat);
                 return (new satDisplayModel(sat, null, null, true));
             }
-            catch(Exception ex)
+            catch(Exception)
             {
                 return null;
             }
@@ -371,27 +368,21 @@ namespace BackgroundControl.SatTrack
                 //记录删除卫星在mapSatPointList的位置
                 if (mapSatPointList.ContainsKey(satID))
                 {
-                    int id_itor_mapSatPointList = 0;
-                    mapSatPointList.TryGetValue(satID, out id_itor_mapSatPointList);
-                    mapSatTracker.Remove(id_itor_mapSatPointList);
+                    mapSatTracker.Remove(mapSatPointList[satID]);
                     mapSatPointList.Remove(satID);
                 }
 
                 //记录删除卫星在mapTrackerLineList的位置
                 if (mapTrackerLineList.ContainsKey(satID))
                 {
-                    int itor_mapTrackerLineList = 0;
-                    mapTrackerLineList.TryGetValue(satID, out itor_mapTrackerLineList);
-                    mapSatTracker.Remove(itor_mapTrackerLineList);
+                    mapSatTracker.Remove(mapTrackerLineList[satID]);
                     mapTrackerLineList.Remove(satID);
                 }
                 
                 //记录删除卫星在globeSatPointList的位置
                 if (globeSatPointList.ContainsKey(satID))
                 {
-                    int id_itor_globeSatPointList = 0;
-                    globeSatPointList.TryGetValue(satID, out id_itor_globeSatPointList);
-                    globeSatTracker.Remove(id_itor_globeSatPointList);
+                    globeSatTracker.Remove(globeSatPointList[satID]);
                     globeSatPointList.Remove(satID);
                 }
                 

@@ -172,7 +172,6 @@ namespace BackgroundControl.SatTrack.Entities
 
                 //初始化卫星轨道细分scale为s时的轨迹数据
                 int l_s = (int)(startTime - orbit.EpochTime).TotalSeconds / (int)scaleList.GetValue(itor);
-                int r_e = l_s + trackLong;
                 double[,] track = new double[trackLong, 9];
 
                 for(int i = 0; i<trackLong; i++)
