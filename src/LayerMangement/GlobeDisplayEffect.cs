@@ -354,7 +354,7 @@ namespace BackgroundControl.LayerMangement
 
             // j starts at 0, so d between 1 and 6 lies in the 1-6 segment. d is always below
             // nday[73] = 366, so the loop always breaks and the zero defaults are never returned.
-            for (var i = 1; i < 74; i++)
+            for (var i = 1; i < nday.Length; i++)
             {
                 if (d < nday[i])
                 {
