@@ -349,8 +349,8 @@ namespace BackgroundControl.LayerMangement
             // fraction. Day 366 of a leap year joins day 1, so d lies in [1, 366).
             var d = ((time.DayOfYear - 1 + time.TimeOfDay.TotalDays)%365) + 1;
 
-            var eqtchod12 = 0.0;
-            var decd12 = 0.0;
+            var equationOfTime = 0.0;
+            var declination = 0.0;
 
             // j starts at 0, so d between 1 and 6 lies in the 1-6 segment. d is always below
             // nday[73] = 366, so the loop always breaks and the zero defaults are never returned.
@@ -359,16 +359,16 @@ namespace BackgroundControl.LayerMangement
                 if (d < nday[i])
                 {
                     var j = i - 1;
-                    eqtchod12 = eqt[j] +
-                                (eqt[j + 1] - eqt[j])*
-                                (d - nday[j])/(nday[j + 1] - nday[j]);
+                    equationOfTime = eqt[j] +
+                                     (eqt[j + 1] - eqt[j])*
+                                     (d - nday[j])/(nday[j + 1] - nday[j]);
                     // The table holds minutes; this converts to hours so the value can be added to
                     // the hour count below.
-                    eqtchod12 = eqtchod12/60.0;
+                    equationOfTime = equationOfTime/60.0;
 
-                    decd12 = dec[j] +
-                             (dec[j + 1] - dec[j])*
-                             (d - nday[j])/(nday[j + 1] - nday[j]);
+                    declination = dec[j] +
+                                  (dec[j + 1] - dec[j])*
+                                  (d - nday[j])/(nday[j + 1] - nday[j]);
 
                     break;
                 }
@@ -376,10 +376,10 @@ namespace BackgroundControl.LayerMangement
 
             N = time.TimeOfDay.TotalHours;
 
-            sunPos.X = decd12;
+            sunPos.X = declination;
             // The sun moves 15 degrees of longitude per hour and is over longitude 0 at 12:00,
-            // shifted by the equation of time. Example: N = 15 and eqtchod12 = 0.1 give -46.5.
-            sunPos.Y = -15.0*((N - 12) + eqtchod12);
+            // shifted by the equation of time. Example: N = 15 and equationOfTime = 0.1 give -46.5.
+            sunPos.Y = -15.0*((N - 12) + equationOfTime);
 
             return sunPos;
         }

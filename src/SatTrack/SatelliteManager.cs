@@ -389,14 +389,14 @@ namespace BackgroundControl.SatTrack
                 //记录删除卫星在globeTrackerLineList的位置
                 if (globeTrackerLineList.ContainsKey(satID))
                 {
-                    int itor_globeTrackerLineList = 0;
-                    IElement elef = null;
+                    int globeTrackLineIndex = 0;
+                    IElement trackLineElement = null;
                         // The globe line is found by the element name set in
                         // InitilizeSatOnMapGlobe, not by the stored ID.
                         globeTrackLineLayer.FindElement(
-                            satID, out elef, out itor_globeTrackerLineList);
+                            satID, out trackLineElement, out globeTrackLineIndex);
 
-                        globeTrackLineContainer.DeleteElement(elef);
+                        globeTrackLineContainer.DeleteElement(trackLineElement);
                     globeTrackerLineList.Remove(satID);
                 }
             }
@@ -448,13 +448,13 @@ namespace BackgroundControl.SatTrack
               satModel.GlobeSatPoint.Y, satModel.GlobeSatPoint.Z);
             globeSatPointList.Add(satModel.Info.SatID, currentGlobePointId);
 
-            IGlobeGraphicsElementProperties isPropertyBeingSet = new GlobeGraphicsElementPropertiesClass();
-            isPropertyBeingSet.DrapeElement = true;
+            IGlobeGraphicsElementProperties elementProperties = new GlobeGraphicsElementPropertiesClass();
+            elementProperties.DrapeElement = true;
             // The line is draped and lifted by the point's Z at creation. UpdatePosition moves
             // only the points, never this offset.
-            isPropertyBeingSet.DrapeZOffset = satModel.GlobeSatPoint.Z;
+            elementProperties.DrapeZOffset = satModel.GlobeSatPoint.Z;
             int currentGlobeTrackLineId;
-            globeTrackLineLayer.AddElement(satModel.TrackLine, isPropertyBeingSet, out currentGlobeTrackLineId);
+            globeTrackLineLayer.AddElement(satModel.TrackLine, elementProperties, out currentGlobeTrackLineId);
             // This name is what DeleteSat searches for with FindElement.
             globeTrackLineLayer.PutElementName(satModel.TrackLine, satModel.Info.SatID);
             globeTrackerLineList.Add(satModel.Info.SatID, currentGlobeTrackLineId);

@@ -162,12 +162,12 @@ namespace BackgroundControl.SatTrack.Entities
         /// <returns></returns>
         public Hashtable GetTrackCollection(DateTime startTime, DateTime endTime)
         {
-            string[] trackSpanList = Enum.GetNames(typeof(satOrbitScale));
+            string[] scaleNameList = Enum.GetNames(typeof(satOrbitScale));
             Hashtable ht = new Hashtable();
             Array scaleList = Enum.GetValues(typeof(satOrbitScale));
             int trackLong = (int)(endTime - startTime).TotalSeconds;
             
-            for (int itor=0; itor < trackSpanList.Length; itor++)
+            for (int itor=0; itor < scaleNameList.Length; itor++)
             {//不同的scale
 
                 //初始化卫星轨道细分scale为s时的轨迹数据
@@ -189,7 +189,7 @@ namespace BackgroundControl.SatTrack.Entities
                     track[i, 7] = point.Velocity.Y;
                     track[i, 8] = point.Velocity.Z;
                 }
-                ht[trackSpanList[itor]] = track;
+                ht[scaleNameList[itor]] = track;
             }
             return ht;
         }
